@@ -468,6 +468,7 @@ namespace P_12598Login.AppCode
         public int P_BuildModel(String ReceiveStr)
         {
             int Err_Flag = 0;
+            int myCount = 0;
 
             char[] cs = new char[] { ',' };
 
@@ -563,6 +564,7 @@ namespace P_12598Login.AppCode
                         }
 
                         P_XmlDo.P_AddXmlElement(TheModel);
+                        myCount++;
                     }
                     catch (Exception ex)
                     {
@@ -571,8 +573,7 @@ namespace P_12598Login.AppCode
                     }
                 }
             }
-             Err_Flag--;
-            return Err_Flag;
+            return myCount;
         }
         #endregion
 

@@ -18,7 +18,7 @@ namespace P_12598Login.AppCode
         {
             get
             {
-                return string.Format("http://{0}/Selll/Seller/P_OrdGetNew.jsp", P_MsgClass.P_12598Home);
+                return string.Format("{0}/Selll/Seller/P_OrdGetNew.jsp", P_MsgClass.P_12598Home);
             }
         }
 
@@ -29,7 +29,7 @@ namespace P_12598Login.AppCode
         {
             get
             {
-                return string.Format("http://{0}/Selll/Seller/P_RecordLine.jsp", P_MsgClass.P_12598Home);
+                return string.Format("{0}/Selll/Seller/P_RecordLine.jsp", P_MsgClass.P_12598Home);
 
             }
         }
@@ -41,7 +41,7 @@ namespace P_12598Login.AppCode
         {
             get
             {
-                return string.Format("http://{0}/Selll/Seller/P_RecordPayOrder.jsp", P_MsgClass.P_12598Home);
+                return string.Format("{0}/Selll/Seller/P_RecordPayOrder.jsp", P_MsgClass.P_12598Home);
             }
         }
 
@@ -52,7 +52,7 @@ namespace P_12598Login.AppCode
         {
             get
             {
-                return string.Format("http://{0}/Selll/Seller/P_RecordEmailMsg.jsp", P_MsgClass.P_12598Home);
+                return string.Format("{0}/Selll/Seller/P_RecordEmailMsg.jsp", P_MsgClass.P_12598Home);
             }
         }
 
