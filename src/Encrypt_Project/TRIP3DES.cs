@@ -59,21 +59,15 @@ namespace Encrypt_Project
         /// <param name="Flag">0成功,负数失败</param>
         public string EncryptString(string Str, out int Flag)
         {
-            try
+            return P_Do(() =>
             {
                 using (TripleDES myDES = P_CreateDES())
                 using (ICryptoTransform myTransform = myDES.CreateEncryptor())
                 {
                     byte[] myBytes = myUTF8.GetBytes(Str);
-                    Flag = 0;
                     return Convert.ToBase64String(myTransform.TransformFinalBlock(myBytes, 0, myBytes.Length));
                 }
-            }
-            catch (Exception)
-            {
-                Flag = -1;
-                return "";
-            }
+            }, out Flag);
         }
 
         /// <summary>
@@ -83,16 +77,27 @@ namespace Encrypt_Project
         /// <param name="Flag">0成功,负数失败(不是Base64,密匙错误,密文损坏)</param>
         public string DecryptString(string Str, out int Flag)
         {
-            try
+            return P_Do(() =>
             {
                 using (TripleDES myDES = P_CreateDES())
                 using (ICryptoTransform myTransform = myDES.CreateDecryptor())
                 {
                     byte[] myBytes = Convert.FromBase64String(Str);
-                    string myVal = myUTF8.GetString(myTransform.TransformFinalBlock(myBytes, 0, myBytes.Length));
-                    Flag = 0;
-                    return myVal;
+                    return myUTF8.GetString(myTransform.TransformFinalBlock(myBytes, 0, myBytes.Length));
                 }
+            }, out Flag);
+        }
+
+        /// <summary>
+        /// 执行转换:成功时Flag为0,出错时Flag为-1并返回""
+        /// </summary>
+        private static string P_Do(Func<string> Work, out int Flag)
+        {
+            try
+            {
+                string myVal = Work();
+                Flag = 0;
+                return myVal;
             }
             catch (Exception)
             {
@@ -118,17 +123,7 @@ namespace Encrypt_Project
         /// <param name="Flag">0成功,负数失败</param>
         public string Base64Decode(string Str, out int Flag)
         {
-            try
-            {
-                string myVal = myUTF8.GetString(Convert.FromBase64String(Str));
-                Flag = 0;
-                return myVal;
-            }
-            catch (Exception)
-            {
-                Flag = -1;
-                return "";
-            }
+            return P_Do(() => myUTF8.GetString(Convert.FromBase64String(Str)), out Flag);
         }
         #endregion
     }
