@@ -44,15 +44,13 @@ namespace P_12598Login
         /// <summary>
         /// 把登录得到的SID和随机密匙交给监听类,按ListenPort设置开始监听
         /// </summary>
-        public static P_ListenClass P_StartListen()
+        public static void P_StartListen()
         {
             P_ListenClass.P_SID = P_MsgClass.P_SID;
             P_ListenClass.P_RndKey = P_MsgClass.P_RndKey;
             P_ListenClass.P_ListenPort = int.Parse(ConfigurationManager.AppSettings["ListenPort"]);
             P_ListenClass.P_ListenDoFlag = 1;
-            P_ListenClass myListen = new P_ListenClass();
-            myListen.P_ListenThread();
-            return myListen;
+            new P_ListenClass().P_ListenThread();
         }
         #endregion
     }

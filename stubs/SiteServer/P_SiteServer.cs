@@ -181,7 +181,7 @@ namespace SiteServer
 
             myTRIP3DES.SetKey8 = myRndKey;
             string myHead = string.Format("#{0},{1},", arr[0], arr[1]);
-            StringBuilder myAnswer = new StringBuilder();
+            List<string> myPayloads = new List<string>();
             foreach (IGrouping<string, string[]> myKind in P_Reminds.Where(r => r[0] == arr[1] && !P_Sent.Contains(r)).GroupBy(r => r[1]))
             {
                 StringBuilder myPayload = new StringBuilder(myHead + myKind.Key);
@@ -191,13 +191,13 @@ namespace SiteServer
                         myTRIP3DES.Base64Code(r[4]), myTRIP3DES.Base64Code(r[5]), r[6]);
                     P_Sent.Add(r);
                 }
-                myAnswer.Append(myTRIP3DES.Base64Code(myTRIP3DES.EncryptString(myPayload.ToString(), out myFlag)) + ",");
+                myPayloads.Add(myPayload.ToString());
             }
-            if (myAnswer.Length == 0)
+            if (myPayloads.Count == 0)
             {
-                myAnswer.Append(myTRIP3DES.Base64Code(myTRIP3DES.EncryptString(myHead + "0", out myFlag)) + ",");
+                myPayloads.Add(myHead + "0");
             }
-            return myAnswer.ToString();
+            return string.Concat(myPayloads.Select(p => myTRIP3DES.Base64Code(myTRIP3DES.EncryptString(p, out myFlag)) + ","));
         }
         #endregion
     }
