@@ -170,6 +170,8 @@ namespace P_12598Login {
             if (arr.Length<5) {
                 return false ;
             }
+            //用户名中可以有'_',后四项为:时间_标志_SID_随机密码
+            arr=new string[] { string.Join("_", arr, 0, arr.Length-4), arr[arr.Length-4], arr[arr.Length-3], arr[arr.Length-2], arr[arr.Length-1] };
             if (arr[0]!=UserName) {
                 return false ;
             }

@@ -120,7 +120,7 @@ namespace SiteServer
         }
 
         /// <summary>
-        /// 登录:UserName是默认密匙加密的"用户_密码_时间",原样从查询串中取出('+'不是空格)
+        /// 登录:UserName是默认密匙加密的"用户_密码_时间"(用户名中可以有'_'),原样从查询串中取出('+'不是空格)
         /// </summary>
         string P_Login(string RawUrl)
         {
@@ -131,15 +131,14 @@ namespace SiteServer
             myUser = myTRIP3DES.Base64Decode(myUser, out myFlag);
             if (myFlag != 0) return "0";
             myUser = myTRIP3DES.DecryptString(myUser, out myFlag);
-            string[] arr = myUser.Split('_');
-            string[] mySeller = P_Sellers.FirstOrDefault(s => arr.Length >= 3 && s[0] == arr[0] && s[1] == arr[1]);
+            string[] mySeller = P_Sellers.FirstOrDefault(s => myUser.StartsWith(s[0] + "_" + s[1] + "_"));
             if (myFlag != 0 || mySeller == null) return "0";
 
             const string myChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
             string myRndKey = new string(Enumerable.Range(0, 8).Select(i => myChars[myRandom.Next(myChars.Length)]).ToArray());
             P_RndKeys[mySeller[2]] = myRndKey;
             P_LastSID = mySeller[2];
-            string myAnswer = string.Format("{0}_{1:yyyy-MM-dd HH:mm:ss}_1_{2}_{3}", arr[0], DateTime.Now, mySeller[2], myRndKey);
+            string myAnswer = string.Format("{0}_{1:yyyy-MM-dd HH:mm:ss}_1_{2}_{3}", mySeller[0], DateTime.Now, mySeller[2], myRndKey);
             return myTRIP3DES.Base64Code(myTRIP3DES.EncryptString(myAnswer, out myFlag));
         }
         #endregion

@@ -41,6 +41,8 @@ namespace P_12598Login.Tests
 
             Assert.False(P_MsgClass.P_Login("zhangsan", "12345"));
             Assert.False(P_MsgClass.P_Login("nobody", "123456"));
+            Assert.True(P_MsgClass.P_Login("wang_wu", "888888"));
+            Assert.Equal(1003, P_MsgClass.P_SID);
         }
 
         [Fact]
@@ -84,7 +86,7 @@ namespace P_12598Login.Tests
         /// <summary>
         /// 等待监听线程报告指定的信息,最多20秒
         /// </summary>
-        static void P_WaitFor(string Msg)
+        internal static void P_WaitFor(string Msg)
         {
             for (int i = 0; i < 400 && P_ListenClass.P_ResultMsg != Msg; i++)
             {

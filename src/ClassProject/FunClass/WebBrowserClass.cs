@@ -197,8 +197,9 @@ namespace ClassProject.FunClass
                 return;
             }
 
+            Err_Msg = "";
             Request_Note = Web_RequestHTML(Web_Url);
-            Request_Flag = 1;
+            Request_Flag = Err_Msg.Equals("") ? 1 : 0; //出错时Web_RequestHTML把异常写入Err_Msg
         }
 
         /// <summary>
@@ -214,7 +215,7 @@ namespace ClassProject.FunClass
             {
                 FJReq = (HttpWebRequest)WebRequest.Create(TBLUrl);
             }
-            catch (WebException Ex)
+            catch (Exception Ex)
             {
                 Err_Msg = Ex.Message;
                 return "";
@@ -228,19 +229,21 @@ namespace ClassProject.FunClass
             }
             catch (WebException ex)
             {
-                WebResponse XRes = ex.Response;
-                try
+                using (WebResponse XRes = ex.Response)
                 {
-                    TBCookieStr = XRes.Headers["Set-Cookie"];
-                    if (TBCookieStr != null)
+                    try
                     {
-                        TBCookieStr = TBCookieStr.Substring(0,
-                            TBCookieStr.IndexOf(";"));
+                        TBCookieStr = XRes.Headers["Set-Cookie"];
+                        if (TBCookieStr != null)
+                        {
+                            TBCookieStr = TBCookieStr.Substring(0,
+                                TBCookieStr.IndexOf(";"));
+                        }
                     }
-                }
-                catch (Exception ex1)
-                {
-                    Err_Msg = ex1.Message;
+                    catch (Exception ex1)
+                    {
+                        Err_Msg = ex1.Message;
+                    }
                 }
             }
             if (FJRes == null)
@@ -249,9 +252,12 @@ namespace ClassProject.FunClass
                 return "";
             }
 
-            return
-                new StreamReader(FJRes.GetResponseStream(),
-                Encoding.GetEncoding(EncodeStr)).ReadToEnd(); //设置返回数据编码形式
+            using (FJRes)
+            using (StreamReader FJReader = new StreamReader(FJRes.GetResponseStream(),
+                Encoding.GetEncoding(EncodeStr))) //设置返回数据编码形式
+            {
+                return FJReader.ReadToEnd();
+            }
         }
 
         #endregion
@@ -282,17 +288,21 @@ namespace ClassProject.FunClass
             {
                 response = request.GetResponse();
             }
-            catch
+            catch (Exception ex)
             {
+                Err_Msg = ex.Message;
                 return "";
             }
 
-            Stream dataStream = response.GetResponseStream();
-            StreamReader reader = new StreamReader(dataStream,
-                 Encoding.GetEncoding(EncodeStr));
-            string responseFromServer = reader.ReadToEnd();
+            using (response)
+            {
+                Stream dataStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(dataStream,
+                     Encoding.GetEncoding(EncodeStr));
+                string responseFromServer = reader.ReadToEnd();
 
-            return responseFromServer;
+                return responseFromServer;
+            }
         }
 
         public string ConvertToGb2312(string str)
@@ -309,7 +319,7 @@ namespace ClassProject.FunClass
 
              // Convert the new byte[] into an array of characters 
              // and then into a string.
-             return Encoding.Default.GetString(asciiBytes); 
+             return ascii.GetString(asciiBytes); 
         }
 
 
@@ -327,7 +337,7 @@ namespace ClassProject.FunClass
         public string XML_DownLoad(string Url, string MyProxy, bool tryAgain)
         {
             string XMLData = "";
-            if (Url.IndexOf("http://") < 0)
+            if (Url.IndexOf("http://") < 0 && Url.IndexOf("https://") < 0)
             {
                 Url = "http://" + Url;
             }
@@ -355,17 +365,18 @@ namespace ClassProject.FunClass
             {
                 HttpWebResponse myResp
                        = (HttpWebResponse)theReq.GetResponse();
-                EncodeStr = myResp.CharacterSet;
+                //按服务器声明的编码读取,没有声明时按utf-8
+                string myEncode = myResp.CharacterSet;
 
-                if (!EncodeStr.Equals("gb2312"))
+                if (myResp.ContentType.IndexOf("charset", StringComparison.OrdinalIgnoreCase) < 0)
                 {
-                    EncodeStr = "utf-8";
+                    myEncode = "utf-8";
                 }
 
 
                 Stream respStream = myResp.GetResponseStream();
                 
-                StreamReader respSR = new StreamReader(respStream, System.Text.Encoding.GetEncoding(EncodeStr));
+                StreamReader respSR = new StreamReader(respStream, System.Text.Encoding.GetEncoding(myEncode));
 
                 Char[] inData = new Char[256];
                 int length = respSR.Read(inData, 0, inData.Length);
@@ -378,8 +389,9 @@ namespace ClassProject.FunClass
                 respStream.Close();
                 myResp.Close();                 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Err_Msg = ex.Message;
                 if (tryAgain)
                 {
                     return XML_DownLoad(Url, MyProxy, false);
@@ -404,7 +416,7 @@ namespace ClassProject.FunClass
         /// <returns></returns>
         public int Img_DownLoad(string Url, string MyProxy, string SavePath)
         {
-            if (Url.IndexOf("http://") < 0)
+            if (Url.IndexOf("http://") < 0 && Url.IndexOf("https://") < 0)
             {
                 Url = "http://" + Url;
             }
@@ -428,7 +440,10 @@ namespace ClassProject.FunClass
                 request.AllowAutoRedirect = false;
                 using (Stream stream = response.GetResponseStream())
                 {
-                    Image.FromStream(stream).Save(SavePath);
+                    using (Image myImage = Image.FromStream(stream))
+                    {
+                        myImage.Save(SavePath);
+                    }
                 }
 
                 response.Close();

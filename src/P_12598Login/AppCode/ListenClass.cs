@@ -124,7 +124,7 @@ namespace P_12598Login.AppCode
                 //把配置中的域名解析成IP地址
                 string str = ConfigurationManager.AppSettings["DomainName"].ToString();
                 IPHostEntry hostInfo = Dns.GetHostEntry(str);
-                IPAddress ipAddress = hostInfo.AddressList[0];
+                IPAddress ipAddress = Array.Find(hostInfo.AddressList, myAddress => myAddress.AddressFamily == AddressFamily.InterNetwork); //套接字是IPv4的,取第一个IPv4地址
                 remoteEP = new IPEndPoint(ipAddress, P_ListenPort);
                 return remoteEP;
             }
@@ -175,12 +175,20 @@ namespace P_12598Login.AppCode
             P_ResultMsg = "正在连接主机..";
             Socket s = (Socket)ar.AsyncState;
 
-            s.EndConnect(ar);
+            try
+            {
+                s.EndConnect(ar);
+            }
+            catch (SocketException)
+            {
+                //连接失败时套接字未连接,由下面的分支稍候重新连接
+                P_ResultMsg = "连接主机失败,稍候尝试重新连接..";
+            }
 
             if (P_ListenDoFlag == 0)
             {
                 //处理结束处理..
-                s.Shutdown(SocketShutdown.Both);
+                if (s.Connected) s.Shutdown(SocketShutdown.Both);
                 s.Close();
                 return;
             }
@@ -220,7 +228,7 @@ namespace P_12598Login.AppCode
                 myClass.SetKey8 = P_TridesKey;
                 SendStr = myClass.EncryptString(SendStr, out myFlag);
                 SendStr = myClass.Base64Code(SendStr); 
-                P_SendFlagHash.Add(SFKey, SendStr); 
+                P_SendFlagHash[SFKey] = SendStr; 
             } 
             Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes(SendStr);
 
@@ -281,8 +289,11 @@ namespace P_12598Login.AppCode
                 s.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
 
                     new AsyncCallback(ReceiveCallback), state);
-                // Wait for the receive to complete.
-                receiveDone.WaitOne();
+                // Wait for the receive to complete. 超时按接收出错处理
+                if (!receiveDone.WaitOne(P_ListenMilSecNum))
+                {
+                    P_ResultFlag = -2;
+                }
                 
             }
             catch (Exception ex)
@@ -303,6 +314,7 @@ namespace P_12598Login.AppCode
             if (P_ListenDoFlag == 0)
             {
                 //处理结束处理..
+                s.Close();
                 return;
             }
             if(P_ResultFlag<0)
@@ -445,16 +457,9 @@ namespace P_12598Login.AppCode
                 state.sb.Append(Encoding.ASCII.GetString(state.buffer, 0, bytesRead));
 
                 // Get the rest of the data.
-                // 如果数据超过256字节,可以分段读取..
-                if (bytesRead < state.buffer.Length)
-                {
-                    receiveDone.Set();
-                }
-                else
-                {
-                    client.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None,
-                         new AsyncCallback(ReceiveCallback), state);
-                }
+                // 数据可能分段到达,继续读取,直到对方关闭连接..
+                client.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None,
+                     new AsyncCallback(ReceiveCallback), state);
             }
             else
             {
