@@ -10,10 +10,10 @@ namespace P_12598Login.Tests
         [Fact]
         public void RequestFlagIsZeroWhenNoPageIsFetched()
         {
-            WebBrowserClass myClass = new WebBrowserClass();
-            myClass.PP_Web_Url = "http://localhost:1/";
-            myClass.PP_WebRequestHTML();
-            Assert.Equal(0, myClass.PP_Request_Flag);
+            WebBrowserClass myWebBrowserClass = new WebBrowserClass();
+            myWebBrowserClass.PP_Web_Url = "http://localhost:1/";
+            myWebBrowserClass.PP_WebRequestHTML();
+            Assert.Equal(0, myWebBrowserClass.PP_Request_Flag);
         }
 
         [Fact]

@@ -310,16 +310,16 @@ namespace ClassProject.FunClass
             String result = str;
             UnicodeEncoding unicode = new UnicodeEncoding();
 
-            System.Text.Encoding ascii =
+            System.Text.Encoding myEncoding =
                         System.Text.Encoding.GetEncoding(EncodeStr);
 
          byte[] unicodeBytes = unicode.GetBytes(result);
              // Perform the conversion from one encoding to the other.
-             byte[] asciiBytes = System.Text.Encoding.Convert(unicode, ascii, unicodeBytes);
+             byte[] myEncodedBytes = System.Text.Encoding.Convert(unicode, myEncoding, unicodeBytes);
 
              // Convert the new byte[] into an array of characters 
              // and then into a string.
-             return ascii.GetString(asciiBytes); 
+             return myEncoding.GetString(myEncodedBytes); 
         }
 
 

@@ -34,7 +34,7 @@ namespace P_12598Login.AppCode
         /// <summary>
         /// 加密处理对象
         /// </summary>
-        TRIP3DES myClass = new TRIP3DES();
+        TRIP3DES myTRIP3DES = new TRIP3DES();
         public string MyVer = "1.0"; 
 
 
@@ -106,7 +106,7 @@ namespace P_12598Login.AppCode
         public P_ListenClass()
         {
 
-            myClass.SetKey8 = P_RndKey;
+            myTRIP3DES.SetKey8 = P_RndKey;
         }
 
         #region ListenRemoteEP 监听地址
@@ -225,9 +225,9 @@ namespace P_12598Login.AppCode
                 SendStr = string.Format("{0}_{1}_{2}_{3}", MyVer, P_SID, SFKey, P_RndKey);
                 // 加密处理 
 
-                myClass.SetKey8 = P_TridesKey;
-                SendStr = myClass.EncryptString(SendStr, out myFlag);
-                SendStr = myClass.Base64Code(SendStr); 
+                myTRIP3DES.SetKey8 = P_TridesKey;
+                SendStr = myTRIP3DES.EncryptString(SendStr, out myFlag);
+                SendStr = myTRIP3DES.Base64Code(SendStr); 
                 P_SendFlagHash[SFKey] = SendStr; 
             } 
             Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes(SendStr);
@@ -489,7 +489,7 @@ namespace P_12598Login.AppCode
                 MyStr = UrlStr[i];
                 if (MyStr.Length == 0) continue;
 
-               MyStr = myClass.Base64Decode(MyStr, out Err_Flag);
+               MyStr = myTRIP3DES.Base64Decode(MyStr, out Err_Flag);
 
                 if (MyStr == "" || Err_Flag < 0)
                 {
@@ -497,9 +497,9 @@ namespace P_12598Login.AppCode
                 }
 
                 // 解密处理
-                myClass.SetKey8 = P_RndKey; 
+                myTRIP3DES.SetKey8 = P_RndKey; 
 
-                MyStr = myClass.DecryptString(MyStr, out Err_Flag);
+                MyStr = myTRIP3DES.DecryptString(MyStr, out Err_Flag);
                 if (MyStr == "" || Err_Flag < 0)
                 {
                     return 0;
@@ -548,18 +548,18 @@ namespace P_12598Login.AppCode
                     {
                         P_XmlModel TheModel = new P_XmlModel();
 
-                        TheModel.BuyerName = myClass.Base64Decode(TmpURL[1], out Err_Flag);
+                        TheModel.BuyerName = myTRIP3DES.Base64Decode(TmpURL[1], out Err_Flag);
 
                         if (Err_Flag < 0) continue;
 
                         TheModel.TheID = int.Parse(TmpURL[2]);
                         TheModel.TheDateTime = DateTime.Parse(TmpURL[3]);
                         TheModel.Flag = LineCount;
-                        TheModel.Title = myClass.Base64Decode(TmpURL[4], out Err_Flag);
+                        TheModel.Title = myTRIP3DES.Base64Decode(TmpURL[4], out Err_Flag);
 
                         if (Err_Flag < 0) continue;
 
-                        TheModel.Remark = myClass.Base64Decode(TmpURL[5], out Err_Flag);
+                        TheModel.Remark = myTRIP3DES.Base64Decode(TmpURL[5], out Err_Flag);
 
                         TheModel.Money = decimal.Parse(TmpURL[6]);
 

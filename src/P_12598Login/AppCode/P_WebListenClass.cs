@@ -61,7 +61,7 @@ namespace P_12598Login.AppCode
         /// <summary>
         /// 访问监听地址的对象
         /// </summary>
-        ClassProject.FunClass.WebBrowserClass myClass = new ClassProject.FunClass.WebBrowserClass();
+        ClassProject.FunClass.WebBrowserClass myWebBrowserClass = new ClassProject.FunClass.WebBrowserClass();
         /// <summary>
         /// 监听间隔秒数
         /// </summary>
@@ -71,13 +71,13 @@ namespace P_12598Login.AppCode
         /// </summary>
         public int P_ListenOrderDo()
         {
-            string ReceiveStr=myClass.Web_RequestHTML(P_LOrderUrl);
+            string ReceiveStr=myWebBrowserClass.Web_RequestHTML(P_LOrderUrl);
             if (ReceiveStr == "") return 0;
               if (ReceiveStr.IndexOf(";") == -1) return 1;
 
             char[] cs = new char[] { ';' };
-            string[] sss = ReceiveStr.Split(cs);
-            int k = sss.Length;
+            string[] myParts = ReceiveStr.Split(cs);
+            int k = myParts.Length;
             return k;
 
         }
@@ -86,19 +86,19 @@ namespace P_12598Login.AppCode
         /// </summary>
         public string P_ListenLoginDo()
         {
-            string ReceiveStr = myClass.Web_RequestHTML(P_LLoginUrl);
+            string ReceiveStr = myWebBrowserClass.Web_RequestHTML(P_LLoginUrl);
             if (ReceiveStr == "" || ReceiveStr.Length < 2) return "" ; 
 
             char[] cs = new char[] { '&' };
-            string[] sss = ReceiveStr.Split(cs);
-            int N=sss.Length-2;
+            string[] myParts = ReceiveStr.Split(cs);
+            int N=myParts.Length-2;
             ReceiveStr = "";
 
             int j = 0; string TmpStr = "";
             int mj = 1;
             for (int i = 1; i <= N; i++)
             {
-                TmpStr = sss[i];
+                TmpStr = myParts[i];
                 j = TmpStr.IndexOf(",");
                 ReceiveStr = ReceiveStr + TmpStr.Substring(j + 1) + " ";
                 if (mj == 2) 
