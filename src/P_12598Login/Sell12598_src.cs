@@ -154,7 +154,7 @@ namespace P_12598Login {
             string myUrl=P_BuildToUrl(UserName, UserPwd, 0);
             ClassProject.FunClass.WebBrowserClass myWebBrowserClass=new ClassProject.FunClass.WebBrowserClass();
             myUrl=myWebBrowserClass.P_ReadUrl(myUrl);
-            if (myUrl==0.ToString() || myUrl.Length==0) {
+            if (myUrl=="0" || myUrl.Length==0) {
                 return false ;
             }
             myUrl=myTRIP3DES.Base64Decode(myUrl, out myFlag);

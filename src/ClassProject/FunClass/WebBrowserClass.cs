@@ -307,13 +307,12 @@ namespace ClassProject.FunClass
 
         public string ConvertToGb2312(string str)
         {
-            String result = str;
             UnicodeEncoding unicode = new UnicodeEncoding();
 
             System.Text.Encoding myEncoding =
                         System.Text.Encoding.GetEncoding(EncodeStr);
 
-         byte[] unicodeBytes = unicode.GetBytes(result);
+         byte[] unicodeBytes = unicode.GetBytes(str);
              // Perform the conversion from one encoding to the other.
              byte[] myEncodedBytes = System.Text.Encoding.Convert(unicode, myEncoding, unicodeBytes);
 
@@ -358,7 +357,7 @@ namespace ClassProject.FunClass
             theReq.Method = Method;
             if (ContentType != "")
             {
-                theReq.ContentType = @ContentType;
+                theReq.ContentType = ContentType;
             }
 
             try

@@ -193,9 +193,7 @@ namespace P_12598Login.AppCode
                 return;
             }
 
-            int FW_Time;
-
-             FW_Time = P_ListenMilSecNum / 2;
+            int FW_Time = P_ListenMilSecNum / 2;
        
 
             if (!s.Connected)
@@ -519,7 +517,7 @@ namespace P_12598Login.AppCode
                 string[] UrlStr2 = UrlStr1[0].Split(cs2);    //解析第一条记录..
                 if (UrlStr2.Length < 3) return 0;
 
-                if (MyVer.ToString() != UrlStr2[0])
+                if (MyVer != UrlStr2[0])
                 {
                     return -1;
                 }

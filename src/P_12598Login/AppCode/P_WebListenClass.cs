@@ -95,22 +95,12 @@ namespace P_12598Login.AppCode
             ReceiveStr = "";
 
             int j = 0; string TmpStr = "";
-            int mj = 1;
             for (int i = 1; i <= N; i++)
             {
                 TmpStr = myParts[i];
                 j = TmpStr.IndexOf(",");
                 ReceiveStr = ReceiveStr + TmpStr.Substring(j + 1) + " ";
-                if (mj == 2) 
-                {
-                    ReceiveStr = ReceiveStr ?? ""; 
-                    mj = 1;
-                }
-                else 
-                {
-                    mj = 2;
-                };
-            };
+            }
 
 
             return ReceiveStr;
